@@ -1,0 +1,23 @@
+using System;
+using BepInEx;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+using BepInEx.Bootstrap;
+using HarmonyLib;
+using UnityEngine;
+
+namespace ClockDaddyPlus
+{
+    /// <summary>
+    /// Attached to config entries as a tag. Null fields leave Configuration Manager's own
+    /// behaviour.
+    /// </summary>
+    internal sealed class ConfigurationManagerAttributes
+    {
+        public int? Order;
+        public Action<ConfigEntryBase> CustomDrawer;
+        public bool? HideDefaultButton;
+        public bool? HideSettingName;
+        public bool? IsAdvanced;
+    }
+}
