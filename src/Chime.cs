@@ -479,7 +479,8 @@ namespace ClockDaddyPlus
                     break;
                 }
                 // For example, a 5-byte chunk at 12 puts the next one at 12 + 8 + 5 + 1 = 26.
-                at = body + size + (size & 1); // chunks are word aligned
+                // Summed as long, so a size near the largest int ends the walk instead of wrapping.
+                at = (int)Math.Min(b.Length, (long)body + size + (size & 1)); // chunks are word aligned
             }
 
             if (dataAt < 0 || channels < 1 || rate < 1)

@@ -60,6 +60,13 @@ namespace ClockDaddyPlus.Tests
             Assert.Equal("ClockDaddy_Chime", Chime.Get(PingSound.Custom).name);
             Assert.Equal("ClockDaddy_Chime", Chime.Get(PingSound.Custom).name);
             Assert.Single(game.Output.Split('\n'), l => l.Contains("only uncompressed PCM"));
+
+            // a damaged fmt size near the largest int
+            byte[] broken = Wav(1, 16, new byte[4]);
+            BitConverter.GetBytes(int.MaxValue).CopyTo(broken, 16);
+            File.WriteAllBytes(Chime.CustomPath, broken);
+            File.SetLastWriteTimeUtc(Chime.CustomPath, DateTime.UtcNow.AddMinutes(3));
+            Assert.Equal("ClockDaddy_Chime", Chime.Get(PingSound.Custom).name);
         }
 
         // A stereo WAV at 8000 Hz with the given format code, bit depth and sample data.
