@@ -1,8 +1,6 @@
-using System;
 using System.IO;
 using System.Text;
 using BepInEx;
-using BepInEx.Bootstrap;
 using HarmonyLib;
 using UnityEngine;
 

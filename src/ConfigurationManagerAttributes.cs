@@ -1,10 +1,5 @@
 using System;
-using BepInEx;
 using BepInEx.Configuration;
-using BepInEx.Logging;
-using BepInEx.Bootstrap;
-using HarmonyLib;
-using UnityEngine;
 
 namespace ClockDaddyPlus
 {
