@@ -41,7 +41,7 @@ namespace ClockDaddyPlus
             // plugins folder is used instead.
             Chime.CustomDir = Path.Combine(Path.GetDirectoryName(Info.Location) ?? Paths.PluginPath, "sounds");
             Timers = new Timers(speaker, Path.Combine(Paths.ConfigPath, PluginGuid + ".timers.txt"));
-            Logger.LogInfo("ClockDaddyPlus " + PluginVersion + " loaded. Set timers up in F1; Shift + / - to pick, Shift+T to start.");
+            Logger.LogInfo(PluginName + " " + PluginVersion + " loaded. Set timers up in F1; Shift + / - to pick, Shift+T to start.");
         }
 
         private void Update()
@@ -168,18 +168,17 @@ namespace ClockDaddyPlus
 
         private void DrawLine(ref float y, float x, float lineHeight, string text, Color color)
         {
-            GUIStyle style = _style;
             _content.text = text;
-            Vector2 size = style.CalcSize(_content);
+            Vector2 size = _style.CalcSize(_content);
             // Keeps the right edge on screen. Text wider than the screen starts at x = 0.
             Rect rect = new Rect(Mathf.Clamp(x, 0f, Mathf.Max(0f, Screen.width - size.x)), y, size.x, size.y);
 
             // A 1-pixel offset shadow in translucent black goes under the text so it reads on
             // light backgrounds.
-            style.normal.textColor = new Color(0f, 0f, 0f, 0.8f);
-            GUI.Label(new Rect(rect.x + 1f, rect.y + 1f, rect.width, rect.height), _content, style);
-            style.normal.textColor = color;
-            GUI.Label(rect, _content, style);
+            _style.normal.textColor = new Color(0f, 0f, 0f, 0.8f);
+            GUI.Label(new Rect(rect.x + 1f, rect.y + 1f, rect.width, rect.height), _content, _style);
+            _style.normal.textColor = color;
+            GUI.Label(rect, _content, _style);
             y += lineHeight;
         }
 
