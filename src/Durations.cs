@@ -16,26 +16,26 @@ namespace ClockDaddyPlus
             // Null, empty or whitespace gives the fallback.
             if (string.IsNullOrWhiteSpace(text)) return fallback;
 
-            string[] bits = text.Trim().Split(':');
+            string[] parts = text.Trim().Split(':');
             try
             {
                 TimeSpan result;
-                switch (bits.Length)
+                switch (parts.Length)
                 {
                     case 1:
                         // A bare number is minutes, with a dot as decimals in every locale. For
                         // example, "1.5" is 90 s.
-                        result = TimeSpan.FromMinutes(double.Parse(bits[0], NumberStyles.Float, CultureInfo.InvariantCulture));
+                        result = TimeSpan.FromMinutes(double.Parse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture));
                         break;
                     case 2:
                         // Minutes may pass 59. For example, "90:00" becomes 1:30:00.
-                        result = new TimeSpan(0, int.Parse(bits[0], CultureInfo.InvariantCulture),
-                            int.Parse(bits[1], CultureInfo.InvariantCulture));
+                        result = new TimeSpan(0, int.Parse(parts[0], CultureInfo.InvariantCulture),
+                            int.Parse(parts[1], CultureInfo.InvariantCulture));
                         break;
                     case 3:
-                        result = new TimeSpan(int.Parse(bits[0], CultureInfo.InvariantCulture),
-                            int.Parse(bits[1], CultureInfo.InvariantCulture),
-                            int.Parse(bits[2], CultureInfo.InvariantCulture));
+                        result = new TimeSpan(int.Parse(parts[0], CultureInfo.InvariantCulture),
+                            int.Parse(parts[1], CultureInfo.InvariantCulture),
+                            int.Parse(parts[2], CultureInfo.InvariantCulture));
                         break;
                     default:
                         return fallback;
